@@ -1,0 +1,37 @@
+using Microsoft.EntityFrameworkCore;
+using SusPlugins.Models;
+
+namespace SusPlugins.Data
+{
+    public class GameStatsContext : DbContext
+    {
+        public GameStatsContext(DbContextOptions<GameStatsContext> options) : base(options)
+        {
+        }
+
+        public DbSet<GameStats> GameStats { get; set; }
+        public DbSet<PlayerStats> PlayerStats { get; set; }
+        public DbSet<PlayerStatus> PlayerStatuses { get; set; }
+
+        /// <summary>
+        /// The fluent keys match the [Key] attributes on the models. The relationship is set here
+        /// because PlayerStats has no navigation back to its game.
+        /// </summary>
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            // Define the key for GameStats
+            modelBuilder.Entity<GameStats>()
+                .HasKey(gs => gs.GameCode);
+
+            // Define the key for PlayerStats
+            modelBuilder.Entity<PlayerStats>()
+                .HasKey(ps => ps.PlayerName);
+
+            // Define the relationship between GameStats and PlayerStats
+            modelBuilder.Entity<GameStats>()
+                .HasMany(gs => gs.Players)
+                .WithOne()
+                .HasForeignKey(ps => ps.GameCode);
+        }
+    }
+}
