@@ -59,7 +59,6 @@ namespace SusPlugins.Handlers
         }
 
         [EventListener(EventPriority.Normal)]
-        [EventListener(EventPriority.Normal)]
         public void OnGameDestroyed(IGameDestroyedEvent e)
         {
             _logger.LogInformation("IGameDestroyedEvent fired");

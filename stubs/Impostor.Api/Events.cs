@@ -26,7 +26,7 @@ namespace Impostor.Api.Events
     /// <summary>
     /// Marks a method that takes one event; it is called for each event of that kind.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Method)]
     public class EventListenerAttribute : Attribute
     {
         public EventListenerAttribute(EventPriority priority)
