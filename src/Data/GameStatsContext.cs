@@ -14,8 +14,9 @@ namespace SusPlugins.Data
         public DbSet<PlayerStatus> PlayerStatuses { get; set; }
 
         /// <summary>
-        /// The fluent keys match the [Key] attributes on the models. The relationship is set here
-        /// because PlayerStats has no navigation back to its game.
+        /// GameStats is keyed by its [Key] code and PlayerStats by its game and name together, so
+        /// a name has one row in each game. The relationship is set here because PlayerStats has
+        /// no navigation back to its game.
         /// </summary>
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -25,7 +26,7 @@ namespace SusPlugins.Data
 
             // Define the key for PlayerStats
             modelBuilder.Entity<PlayerStats>()
-                .HasKey(ps => ps.PlayerName);
+                .HasKey(ps => new { ps.GameCode, ps.PlayerName });
 
             // Define the relationship between GameStats and PlayerStats
             modelBuilder.Entity<GameStats>()

@@ -6,13 +6,14 @@ namespace SusPlugins.Models
     public class PlayerStats
     {
         /// <summary>
-        /// The name alone is the key, so a name can have only one row across all games.
+        /// Keyed together with GameCode, so a name has one row in each game.
         /// </summary>
         [Key]
         public string PlayerName { get; set; }
         /// <summary>
         /// Links the row to the GameStats that owns it.
         /// </summary>
+        [Key]
         [ForeignKey("GameStats")]
         public string GameCode { get; set; }
         public int VentsEntered { get; set; } = 0;

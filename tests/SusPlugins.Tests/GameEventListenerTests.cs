@@ -72,6 +72,10 @@ namespace SusPlugins.Tests
             Assert.True(Assert.Single(game.Players).IsAlive);
             Assert.Equal(1, game.AlivePlayers);
             Assert.True(IsOnline("jan"));
+
+            Raise("created JOI2", "joined JOI2 jan");
+            Assert.Equal("jan", Assert.Single(Stored().GetGame("JOI2").Players).PlayerName);
+            Assert.Single(Stored().GetGame("JOI1").Players);
         }
 
         [Fact]
