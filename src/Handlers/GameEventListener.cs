@@ -150,12 +150,12 @@ namespace SusPlugins.Handlers
 
                 var player = GetPlayerStats(gameStats, e.Player.Client.Name);
                 // The count taken off matches the player's state, which keeps AlivePlayers +
-                // KilledPlayers equal to the list size.
-                if (player.IsAlive)
+                // KilledPlayers equal to the list size. A name that is not listed takes off none.
+                if (player?.IsAlive == true)
                 {
                     gameStats.AlivePlayers--;
                 }
-                else
+                else if (player != null)
                 {
                     gameStats.KilledPlayers--;
                 }

@@ -110,7 +110,7 @@ namespace SusPlugins.Tests
         [Fact]
         public void LeftPlayerIsRemovedFromItsCountAndGoesOffline()
         {
-            Raise("created LEF1", "joined LEF1 lea", "joined LEF1 leo", "joined LEF1 liv", "murder LEF1 lea leo", "left LEF1 lea", "left LEF1 leo");
+            Raise("created LEF1", "joined LEF1 lea", "joined LEF1 leo", "joined LEF1 liv", "murder LEF1 lea leo", "left LEF1 lea", "left LEF1 leo", "left LEF1 lou");
             var game = Stored().GetGame("LEF1");
             Assert.Equal("liv", Assert.Single(game.Players).PlayerName);
             Assert.Equal(1, game.AlivePlayers);
