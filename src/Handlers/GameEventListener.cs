@@ -6,18 +6,21 @@ using SusPlugins.Models;
 using SusPlugins.Services;
 using System.Linq;
 using SusPlugins.Plugins;
+using System.Threading;
 
 namespace SusPlugins.Handlers
 {
     /// <summary>
     /// Each handler reloads the game by its code and ignores events for codes that have no stored
     /// row. The context is shared, so the handlers get back the same tracked GameStats instance.
-    /// Edits made without a save are written at the next SaveChanges from any handler.
+    /// Edits made without a save are written at the next SaveChanges from any handler. Since the
+    /// context is not thread-safe, events from different games are handled one at a time.
     /// </summary>
     public class GameEventListener : IEventListener
     {
         private readonly ILogger<SusStatsPlugin> _logger;
         private readonly GameStatsService _gameStatsService;
+        private readonly Lock _contextLock = new Lock();
 
         public GameEventListener(ILogger<SusStatsPlugin> logger, GameStatsService gameStatsService)
         {
@@ -45,6 +48,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnGameCreated(IGameCreatedEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             var gameCode = e.Game.Code.Code;
             _logger.LogInformation($"Game {gameCode} created!");
 
@@ -61,6 +65,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnGameDestroyed(IGameDestroyedEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IGameDestroyedEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -91,6 +96,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnGameEnded(IGameEndedEvent e)
         {
+            using var scope = _contextLock.EnterScope();
 
             _logger.LogInformation("IGameEndedEvent fired");
             var gameCode = e.Game.Code.Code;
@@ -109,6 +115,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerJoined(IGamePlayerJoinedEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IGamePlayerJoinedEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -140,6 +147,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerLeft(IGamePlayerLeftEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IGamePlayerLeftEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -175,6 +183,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerEnterVent(IPlayerEnterVentEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IPlayerEnterVentEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -195,6 +204,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerCompletedTask(IPlayerCompletedTaskEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IPlayerCompletedTaskEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -213,6 +223,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerStartMeeting(IPlayerStartMeetingEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IPlayerStartMeetingEvent fired");
 
             var gameCode = e.Game.Code.Code;
@@ -236,6 +247,7 @@ namespace SusPlugins.Handlers
         [EventListener(EventPriority.Normal)]
         public void OnPlayerMurder(IPlayerMurderEvent e)
         {
+            using var scope = _contextLock.EnterScope();
             _logger.LogInformation("IPlayerMurderEvent fired");
 
             var gameCode = e.Game.Code.Code;

@@ -31,7 +31,7 @@ namespace SusPlugins.Plugins
                 .Options;
 
             // This single context lives as long as the plugin and is shared by every event handler
-            // through the service.
+            // through the service. The listener runs its handlers one at a time.
             _dbContext = new GameStatsContext(options);
             // Creates the schema only when the database is absent. An existing file is not altered
             // to match later model changes.

@@ -79,6 +79,19 @@ namespace SusPlugins.Tests
         }
 
         [Fact]
+        public void EventsOfConcurrentGamesAreAllStored()
+        {
+            Task.WaitAll(Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() => Raise([$"created PAR{i}", $"joined PAR{i} pat{i}",
+                .. Enumerable.Repeat($"vent PAR{i} pat{i}", 20), $"joined PAR{i} pia{i}"]), TaskCreationOptions.LongRunning)));
+            for (var i = 0; i < 8; i++)
+            {
+                var game = Stored().GetGame($"PAR{i}");
+                Assert.Equal(2, game.AlivePlayers);
+                Assert.Equal(20, game.Players.Single(p => p.PlayerName == $"pat{i}").VentsEntered);
+            }
+        }
+
+        [Fact]
         public void VentsAndTasksAreWrittenAtTheNextSave()
         {
             Raise("created VEN1", "joined VEN1 val", "vent VEN1 val", "vent VEN1 val", "task VEN1 val", "joined VEN1 vik");
